@@ -140,9 +140,9 @@ namespace plugins
                     // CaminhoArquivoLote rejects any name that would land outside the lotes
                     // folder.
                     StreamWriter streamWriter = new StreamWriter(CaminhoArquivoLote(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + ns));
-                    streamWriter.WriteLine(envio.ComplementoRps[0].IdentificacaoRps.Numero);
-                    streamWriter.WriteLine(envio.ComplementoRps[0].IdentificacaoRps.Serie);
-                    streamWriter.WriteLine((int)envio.ComplementoRps[0].IdentificacaoRps.Tipo);
+                    streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero);
+                    streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
+                    streamWriter.WriteLine((int)envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo);
                     streamWriter.Close();
                     nfsecomum.Log.WriteLine("Arquivo Identificação gravado no diretorio: lotes:\\" + envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + ns );
                 }
