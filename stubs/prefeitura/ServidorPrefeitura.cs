@@ -148,7 +148,7 @@ namespace prefeitura
                     return Escreve(respostaLote);
                 case "ConsultarNfsePorRps":
                     ConsultarNfseRpsEnvio consultaRps = Le<ConsultarNfseRpsEnvio>(pedido);
-                    Nota notaRps = notas.Find(n => n.CompNfse.Nfse.InfNfse.PrestadorServico.IdentificacaoPrestador.Cnpj == consultaRps.Prestador.Cnpj && MesmoRps(n.CompNfse.Nfse.InfNfse.IdentificacaoRps, consultaRps.IdentificacaoRps));
+                    Nota notaRps = AchaNotaDoRps(consultaRps.Prestador.Cnpj, consultaRps.IdentificacaoRps);
                     ConsultarNfseRpsResposta respostaRps = new ConsultarNfseRpsResposta();
                     respostaRps.Item = notaRps != null ? (object)notaRps.CompNfse : Mensagens(Mensagem("E92", "RPS não convertido em NFS-e", "Confira a identificação do RPS e o prestador"));
                     return Escreve(respostaRps);
@@ -189,7 +189,7 @@ namespace prefeitura
             }
             foreach (tcRps rps in loteRps.ListaRps)
             {
-                if (notas.Exists(n => n.CompNfse.Nfse.InfNfse.PrestadorServico.IdentificacaoPrestador.Cnpj == rps.InfRps.Prestador.Cnpj && MesmoRps(n.CompNfse.Nfse.InfNfse.IdentificacaoRps, rps.InfRps.IdentificacaoRps)))
+                if (AchaNotaDoRps(rps.InfRps.Prestador.Cnpj, rps.InfRps.IdentificacaoRps) != null)
                     erros.Add(Mensagem("E10", "RPS já informado (número " + rps.InfRps.IdentificacaoRps.Numero + ", série " + rps.InfRps.IdentificacaoRps.Serie + ")", "Envie um RPS com outro número"));
             }
 
@@ -292,9 +292,10 @@ namespace prefeitura
             return notas.Find(n => n.CompNfse.Nfse.InfNfse.PrestadorServico.IdentificacaoPrestador.Cnpj == cnpj && n.CompNfse.Nfse.InfNfse.Numero == numero);
         }
 
-        private static bool MesmoRps(tcIdentificacaoRps a, tcIdentificacaoRps b)
+        private Nota AchaNotaDoRps(string cnpj, tcIdentificacaoRps rps)
         {
-            return a.Numero == b.Numero && a.Serie == b.Serie && a.Tipo == b.Tipo;
+            return notas.Find(n => n.CompNfse.Nfse.InfNfse.PrestadorServico.IdentificacaoPrestador.Cnpj == cnpj && n.CompNfse.Nfse.InfNfse.IdentificacaoRps.Numero == rps.Numero
+                && n.CompNfse.Nfse.InfNfse.IdentificacaoRps.Serie == rps.Serie && n.CompNfse.Nfse.InfNfse.IdentificacaoRps.Tipo == rps.Tipo);
         }
 
         private static tcMensagemRetorno Mensagem(string codigo, string mensagem, string correcao)
