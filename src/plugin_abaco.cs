@@ -155,17 +155,17 @@ namespace plugins
                         // Code and message are taken by child position (0 and 1), not by name. A
                         // MensagemRetorno with other children or a different order maps the wrong
                         // fields, and one with fewer than two children throws.
-                        respPref += "<MensagemRetorno><Codigo>" + chield.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + chield.ChildNodes.Item(1).InnerText + "</Mensagem>";
+                        respPref += "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(chield.ChildNodes.Item(0).InnerText) + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(chield.ChildNodes.Item(1).InnerText) + "</Mensagem>";
 
-                        // This tests only the first Correcao in the whole document, not the one
-                        // inside this message. If that first one is present, every message reads
-                        // its own third child.
-                        if(listCorrecao == null || listCorrecao.Count == 0 || listCorrecao[0].InnerText == "")
+                        // This tests the first Correcao in the whole document, not the one inside
+                        // this message. If that first one is present, every message reads its own
+                        // third child, or gets the default text when it has none.
+                        if(listCorrecao == null || listCorrecao.Count == 0 || listCorrecao[0].InnerText == "" || chield.ChildNodes.Item(2) == null)
                         {
                             respPref = respPref + "<Correcao>Verificar log no integrador para identificar o erro.</Correcao>" + "</MensagemRetorno>";
                         }
                         else{
-                            respPref = respPref + "<Correcao>" + chield.ChildNodes.Item(2).InnerText + "</Correcao>" + "</MensagemRetorno>";
+                            respPref = respPref + "<Correcao>" + System.Security.SecurityElement.Escape(chield.ChildNodes.Item(2).InnerText) + "</Correcao>" + "</MensagemRetorno>";
                         }
 
                         
@@ -204,7 +204,7 @@ namespace plugins
                 
                 // Any parse or lookup failure becomes one E99 message, and the exception text goes
                 // in Correcao.
-                resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Verficiar Log do integrador para identificar erro</Mensagem><Correcao>" + e.Message + "</Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
+                resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Verficiar Log do integrador para identificar erro</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(e.Message) + "</Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
             }
         }
 
@@ -259,10 +259,10 @@ namespace plugins
                 {
                     ConsultarSituacaoLoteRps(envioConsulta, url, certificado, ref resposta);
                     // 10 is the length of "<Situacao>". If the reply has no Situacao, IndexOf
-                    // gives -1, h1 becomes 9 and Substring fails.
+                    // gives -1, h1 becomes 9, h2 falls before it and the situation is read as "".
                     h1 = (resposta.IndexOf("<Situacao>") + 10);
                     h2 = resposta.IndexOf("</Situacao>");
-                    sit = resposta.Substring(h1, h2 - h1);
+                    sit = h2 < h1 ? "" : resposta.Substring(h1, h2 - h1);
                     nfsecomum.Log.WriteLine("Situacao: " + sit);
                     // Situation 3 or 4 ends polling early. Any other value keeps waiting until the
                     // tries run out.
@@ -286,6 +286,8 @@ namespace plugins
         public void BeltaroConsultarLoteRps(nfsetipos.BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("BeltaroConsultarLoteRps " + VERSAO);
+            gsXmlPrefeitura = "";
+            gsNumeroNota = "";
             String strUsaProtocoloSegurancaTls = FunGenericas.BuscaComplementosConfigurador(envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item, "UsaProtocoloTLS");
 
             nfse_abaco.ConsultarLoteRpsEnvio nfseEnvio = ConverteConsultarLoteRpsEnvio(envio.ConsultarLoteRpsEnvio);
@@ -359,14 +361,14 @@ namespace plugins
                 {
                     respPref = "";
                     ConverteListaMensagemRetorno(listMsgRetorno, out respPref);
-                    // The error answer still reports Situacao 4.
-                    resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao><ListaMensagemRetorno>" + respPref + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                    // The error answer reports Situacao 3, processed with error.
+                    resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>3</Situacao><ListaMensagemRetorno>" + respPref + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                 }
             }
 
 
-            // gsXmlPrefeitura and gsNumeroNota are instance fields, so a value set by an earlier
-            // call on the same object carries over. A number already set is never replaced here.
+            // gsXmlPrefeitura and gsNumeroNota are cleared at the start of each call, so only this
+            // call's reply and number are saved.
             if (!string.IsNullOrEmpty(gsXmlPrefeitura))
             {
                 XmlDocument xmlDocPref = new XmlDocument();
@@ -393,6 +395,8 @@ namespace plugins
         public void BeltaroConsultarNfseRps(nfsetipos.BeltaroConsultarNfseRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("BeltaroConsultarNfseRps " + VERSAO);
+            gsXmlPrefeitura = "";
+            gsNumeroNota = "";
             String strUsaProtocoloSegurancaTls = FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, "UsaProtocoloTLS");
             nfse_abaco.ConsultarNfseRpsEnvio nfseEnvio = ConverteConsultarNfseRpsEnvio(envio.ConsultarNfseRpsEnvio);
             Stream streamEnvio = new MemoryStream(512000);
@@ -461,7 +465,7 @@ namespace plugins
 
                 nfsecomum.Log.WriteLine("Nota com erro 2: catch " + e.Message);
                 // The full exception text, with its stack trace, goes into Mensagem.
-                resposta = "<ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_abaco: " + e.ToString() + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
+                resposta = "<ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_abaco: " + System.Security.SecurityElement.Escape(e.ToString()) + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
                 // Returning here skips saving the city XML.
                 return;
             }
@@ -492,6 +496,8 @@ namespace plugins
         public void BeltaroConsultarNfse(nfsetipos.BeltaroConsultarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("BeltaroConsultarNfse " + VERSAO);
+            gsXmlPrefeitura = "";
+            gsNumeroNota = "";
             String strUsaProtocoloSegurancaTls = FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item, "UsaProtocoloTLS");
             nfse_abaco.ConsultarNfseEnvio nfseEnvio = ConverteConsultarNfseEnvio(envio.ConsultarNfseFaixaEnvio);
             Stream streamEnvio = new MemoryStream(512000);
@@ -567,7 +573,7 @@ namespace plugins
                                     correcao = erro.InnerText;
                             }
 
-                            msgRetorno += "<MensagemRetorno><Codigo>" + codigo + "</Codigo><Mensagem>" + mensagem + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno>";
+                            msgRetorno += "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(codigo) + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(mensagem) + "</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(correcao) + "</Correcao></MensagemRetorno>";
                         }
                         resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + msgRetorno + "</ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
                     }
@@ -606,6 +612,8 @@ namespace plugins
         public void BeltaroCancelarNfse(nfsetipos.BeltaroCancelarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("BeltaroCancelarNfse " + VERSAO);
+            gsXmlPrefeitura = "";
+            gsNumeroNota = "";
             String strUsaProtocoloSegurancaTls = FunGenericas.BuscaComplementosConfigurador(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item, "UsaProtocoloTLS");
             nfse_abaco.CancelarNfseEnvio nfseEnvio = ConverteCancelarNfseEnvio(envio.CancelarNfseEnvio);
             Stream streamEnvio = new MemoryStream(512000);
@@ -725,7 +733,7 @@ namespace plugins
                         string strErro1 = item.ChildNodes.Item(0) != null ? item.ChildNodes.Item(0).InnerText : "";
                         string strErro2 = item.ChildNodes.Item(1) != null ? item.ChildNodes.Item(1).InnerText : "";
                         string strErro3 = item.ChildNodes.Item(2) != null ? item.ChildNodes.Item(2).InnerText : "";
-                        respPref += "<MensagemRetorno><Codigo>" + strErro1 + "</Codigo><Mensagem>" + strErro2 + "</Mensagem><Correcao>" + strErro3 + "</Correcao></MensagemRetorno>";
+                        respPref += "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(strErro1) + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(strErro2) + "</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(strErro3) + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + respPref + "</ListaMensagemRetorno></CancelarNfseResposta>";
                 }
@@ -740,8 +748,7 @@ namespace plugins
             try
             {
                 // The city XML is saved whatever the outcome, but only when gsXmlPrefeitura was
-                // set. In this method that happens only on the Sucesso branch, or it was left over
-                // from an earlier call.
+                // set. In this method that happens only on the Sucesso branch.
                 if (!string.IsNullOrEmpty(gsXmlPrefeitura))
                 {
                     XmlDocument xmlDocPref = new XmlDocument();
@@ -850,7 +857,7 @@ namespace plugins
                         string strErro1 = item.ChildNodes.Item(0) != null ? item.ChildNodes.Item(0).InnerText : "";
                         string strErro2 = item.ChildNodes.Item(1) != null ? item.ChildNodes.Item(1).InnerText : "";
                         string strErro3 = item.ChildNodes.Item(2) != null ? item.ChildNodes.Item(2).InnerText : "";
-                        respPref += "<MensagemRetorno><Codigo>" + strErro1 + "</Codigo><Mensagem>" + strErro2 + "</Mensagem><Correcao>" + strErro3 + "</Correcao></MensagemRetorno>";
+                        respPref += "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(strErro1) + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(strErro2) + "</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(strErro3) + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + respPref + "</ListaMensagemRetorno></CancelarNfseResposta>";
                 }
@@ -1076,20 +1083,21 @@ namespace plugins
                 }
 
                 // ValorServicos includes the extra expenses, for example 100.00 + 5.00 = 105.00,
-                // but the net value below starts from the original 100.00.
+                // and the net value below starts from it.
                 destValores.ValorServicos = origValores.ValorServicos + decOutrDespesas;
                 destValores.BaseCalculoSpecified = true;
                 if (!(sBaseCalculo.Trim().Equals("")))
                 {
                     try
                     {
-                        // If the BaseCalculo text does not parse, the base is left at 0 before the
-                        // deductions below, which can make it negative.
+                        // If the BaseCalculo text does not parse, the base falls back to the
+                        // service value, as when no BaseCalculo is given.
                         destValores.BaseCalculo = Convert.ToDecimal(sBaseCalculo);
                     }
                     catch
                     {
                         nfsecomum.Log.WriteLine("ERRO: Conversão da variável sBaseCalculo.");
+                        destValores.BaseCalculo = origValores.ValorServicos;
                     }
                 }
                 else
@@ -1127,7 +1135,7 @@ namespace plugins
                 destValores.ValorLiquidoNfseSpecified = true;
                 // Net value = services - withheld ISS - each specified tax, retention and
                 // discount. For example 100 - 5 - 0.65 (PIS) - 3 (COFINS) = 91.35.
-                destValores.ValorLiquidoNfse = origValores.ValorServicos - destValores.ValorIssRetido;
+                destValores.ValorLiquidoNfse = destValores.ValorServicos - destValores.ValorIssRetido;
                 if (origValores.ValorPisSpecified)
                 {
                     destValores.ValorLiquidoNfse -= origValores.ValorPis;
@@ -1217,12 +1225,12 @@ namespace plugins
                         destTomador.Endereco.CodigoMunicipioSpecified = origTomador.Endereco.CodigoMunicipioSpecified;
                         destTomador.Endereco.CodigoMunicipio = origTomador.Endereco.CodigoMunicipio;
                         destTomador.Endereco.Uf = origTomador.Endereco.Uf;
-                        // Cep is always marked as present. A CEP that does not parse leaves the
-                        // default value and only logs.
+                        // Cep is always marked as present and only its digits are read. A CEP with
+                        // no digits leaves the default value and only logs.
                         destTomador.Endereco.CepSpecified = true;
                         try
                         {
-                            destTomador.Endereco.Cep = int.Parse(origTomador.Endereco.Cep);
+                            destTomador.Endereco.Cep = int.Parse(Funcoes.FunGenericas.SoNumero(origTomador.Endereco.Cep));
                         }
                         catch
                         {
@@ -1318,7 +1326,7 @@ namespace plugins
                 if (strcorrErro.Trim().Equals(""))
                     strcorrErro = "Verficar erro encontrado!";
 
-                msgRetorno += "<MensagemRetorno><Codigo>" + strcodErro + "</Codigo><Mensagem>" + strmesErro + "</Mensagem><Correcao>" + strcorrErro + "</Correcao></MensagemRetorno>";
+                msgRetorno += "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(strcodErro) + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(strmesErro) + "</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(strcorrErro) + "</Correcao></MensagemRetorno>";
 
 
             }

@@ -21,11 +21,10 @@ namespace tests
             Assert.Equal("85.00", valores["BaseCalculo"].InnerText);
             Assert.Equal("0.05", valores["Aliquota"].InnerText);
             Assert.Equal("5.00", valores["ValorIssRetido"].InnerText);
-            Assert.Equal("89.35", valores["ValorLiquidoNfse"].InnerText);
+            Assert.Equal("94.35", valores["ValorLiquidoNfse"].InnerText);
             Assert.Equal("1", valores.ParentNode.ParentNode["NaturezaOperacao"].InnerText);
             Assert.Equal("105", valores.ParentNode["ItemListaServico"].InnerText);
 
-            plugin = new plugins.plugin_abaco();
             consulta.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial = "2";
             plugin.BeltaroConsultarNfse(consulta, url, certificado, ref resposta);
             valores = Valores(Path.Combine("xml_consulta", CNPJ + "_2.xml"));
@@ -39,7 +38,6 @@ namespace tests
             envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = "3";
             envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = "4";
             Envia(envio);
-            plugin = new plugins.plugin_abaco();
             consulta.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial = "3";
             plugin.BeltaroConsultarNfse(consulta, url, certificado, ref resposta);
             Assert.Equal("1.05", Valores(Path.Combine("xml_consulta", CNPJ + "_3.xml")).ParentNode["ItemListaServico"].InnerText);

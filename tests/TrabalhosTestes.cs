@@ -47,6 +47,7 @@ namespace tests
         {
             EnviaLote();
             string resposta = "";
+            plugin.BeltaroConsultarNfseRps(Pedido<nfsetipos.BeltaroConsultarNfseRpsEnvio>("consultarnfserps.xml"), url, certificado, ref resposta);
             plugin.BeltaroConsultarLoteRps(Pedido<nfsetipos.BeltaroConsultarLoteRpsEnvio>("consultarlote.xml"), url, certificado, ref resposta);
             Assert.Contains("<Situacao>4</Situacao>", resposta);
             Assert.Contains("<InfNfse><Numero>1</Numero><CodigoVerificacao>", resposta);
@@ -85,6 +86,9 @@ namespace tests
             Assert.Contains("<RetCancelamento><NfseCancelamento versao=\"2.00\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>1</Numero><CpfCnpj><Cnpj>" + CNPJ + "</Cnpj></CpfCnpj><InscricaoMunicipal>12345</InscricaoMunicipal><CodigoMunicipio>5103403</CodigoMunicipio>", resposta);
             Assert.Contains("<CodigoCancelamento>1</CodigoCancelamento>", resposta);
             Assert.Contains("<Sucesso>true</Sucesso>", File.ReadAllText(Path.Combine("xml_cancelamento", CNPJ + "_1.xml")));
+            Directory.Delete("xml_cancelamento", true);
+            Assert.Contains("<Codigo>E79</Codigo>", Cancela());
+            Assert.False(Directory.Exists("xml_cancelamento"));
         }
 
         [Fact]
