@@ -135,16 +135,16 @@ namespace plugins
                     // A file with the same provider and protocol name is overwritten. Only the
                     // first RPS of the batch is written, as number, series and numeric type, each
                     // on its own line.
-                    string ns = itemProtocolo[0].InnerText; //sobrescreve
+                    string protocolo = itemProtocolo[0].InnerText; //sobrescreve
                     // The file name joins the provider's CPF/CNPJ and the protocol.
                     // CaminhoArquivoLote rejects any name that would land outside the lotes
                     // folder.
-                    StreamWriter streamWriter = new StreamWriter(CaminhoArquivoLote(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + ns));
+                    StreamWriter streamWriter = new StreamWriter(CaminhoArquivoLote(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + protocolo));
                     streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero);
                     streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
                     streamWriter.WriteLine((int)envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo);
                     streamWriter.Close();
-                    nfsecomum.Log.WriteLine("Arquivo Identificação gravado no diretorio: lotes:\\" + envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + ns );
+                    nfsecomum.Log.WriteLine("Arquivo Identificação gravado no diretorio: lotes:\\" + envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + protocolo );
                 }
                 else if (listMsgRetorno != null && listMsgRetorno.Count > 0 ) 
                 {
