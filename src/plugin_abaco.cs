@@ -142,7 +142,7 @@ namespace plugins
                     StreamWriter streamWriter = new StreamWriter(CaminhoArquivoLote(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + protocolo));
                     streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero);
                     streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
-                    streamWriter.WriteLine((int)envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo);
+                    streamWriter.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo);
                     streamWriter.Close();
                     nfsecomum.Log.WriteLine("Arquivo Identificação gravado no diretorio: lotes:\\" + envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + protocolo );
                 }
@@ -929,7 +929,7 @@ namespace plugins
                     }
                 }
             }
-            return ((formataNumeroNF.Equals("s")) ? true : false);
+            return formataNumeroNF.Equals("s");
         }
         /// <summary>
         /// Quando o numero da Nfse tiver mais de 11 digitos, descarta os 4 primeiros digitos
@@ -1066,7 +1066,7 @@ namespace plugins
                 string sBaseCalculo = "";
                 sBaseCalculo = Funcoes.FunGenericas.BuscaCampoComplementoRps(envio, "BaseCalculo", destRps.IdentificacaoRps.Numero, destRps.IdentificacaoRps.Serie, destRps.IdentificacaoRps.Tipo);
 
-                Decimal decOutrDespesas = new Decimal(0);
+                Decimal decOutrDespesas = 0;
                 if (!(sOutrasDespesas.Trim().Equals("")))
                 {
                     try
