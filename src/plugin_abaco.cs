@@ -337,8 +337,8 @@ namespace plugins
                 respPref = resposta.Replace("ConsultarSituacaoLoteRps", "ConsultarLoteRps");
             }
             xmlEnvio.LoadXml(respPref);
-            // These lookups are namespace-sensitive, unlike the "*" lookups in the other methods,
-            // so they only match elements in no namespace.
+            // These lookups match the element's full name, unlike the "*" lookups in the other
+            // methods, so they miss an element written with a namespace prefix.
             XmlNodeList listIdentificacaoRps = xmlEnvio.GetElementsByTagName("IdentificacaoRps");
             XmlNodeList listNumeroNfse = xmlEnvio.GetElementsByTagName("Numero");
             XmlNodeList listDataEmissao = xmlEnvio.GetElementsByTagName("DataEmissao");
