@@ -6,7 +6,7 @@ using Xunit;
 
 namespace tests
 {
-    /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+    /// <summary>The rules, branches and error paths that the operations rest on.</summary>
     public class RegrasTestes : Ambiente
     {
         [Fact]

@@ -5,8 +5,8 @@ using Xunit;
 
 namespace tests
 {
-    /// <summary>One test a job, through nfsecomum.IPluginSolucao as the host calls it.</summary>
-    public class TrabalhosTestes : Ambiente
+    /// <summary>Each operation of the plug-in, through nfsecomum.IPluginSolucao as the host calls it.</summary>
+    public class OperacoesTestes : Ambiente
     {
         [Fact]
         public void Identifica_o_plugin()
