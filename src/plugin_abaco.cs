@@ -107,8 +107,6 @@ namespace plugins
             XmlNodeList listDataRecebimento = null;
 
             XmlNodeList listMsgRetorno = null;
-            XmlNodeList listCodigoRetorno = null;
-            XmlNodeList listMensagemRetorno = null;
             XmlNodeList listCorrecao = null;
 
             try
@@ -119,8 +117,6 @@ namespace plugins
                 listDataRecebimento = xmlDoc.GetElementsByTagName("DataRecebimento", "*");
                 listMsgRetorno = xmlDoc.GetElementsByTagName("MensagemRetorno", "*");
 
-                listCodigoRetorno = xmlDoc.GetElementsByTagName("Codigo", "*");
-                listMensagemRetorno = xmlDoc.GetElementsByTagName("Mensagem", "*");
                 listCorrecao = xmlDoc.GetElementsByTagName("Correcao", "*");
 
                 if (itemProtocolo != null && itemProtocolo.Count > 0) // Resposta com sucesso
@@ -434,7 +430,6 @@ namespace plugins
             {
                 xmlEnvio.LoadXml(respPref);
                 XmlNodeList listDataEmissao = xmlEnvio.GetElementsByTagName("DataEmissao", "*");
-                XmlNodeList listCompetencia = xmlEnvio.GetElementsByTagName("Competencia", "*");
                 XmlNodeList listNumeroNfse = xmlEnvio.GetElementsByTagName("Numero", "*");
                 XmlNodeList listCodigoVerificacao = xmlEnvio.GetElementsByTagName("CodigoVerificacao", "*");
                 XmlNodeList listMsgRetorno = xmlEnvio.GetElementsByTagName("MensagemRetorno", "*");
